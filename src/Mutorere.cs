@@ -176,6 +176,53 @@ namespace Mutorere
 		}
 
 		/// <summary>
+		/// Lays every page out for the client size: the 240 px field centred, the nine points
+		/// around its centre, and the setup page's boxes inside the field.
+		/// </summary>
+		private void resize()
+		{
+			ScreenWidth = this.ClientSize.Width;
+			ScreenHeight = this.ClientSize.Height;
+			formwidth = ScreenWidth;
+			formheight = ScreenHeight;
+
+			fieldleft = ScreenWidth/2-120;
+			fieldtop = ScreenHeight/2-120;
+
+			screenoff = new Bitmap(ScreenWidth, ScreenHeight);
+
+			// Index 0 is the centre; 1..8 go clockwise from the top, 80 px out, inside the menu
+			// ring.
+			int[] dx = {0, 0,57,80,57,0,-57,-80,-57};
+			int[] dy = {0, -80,-57,0,57,80,57,0,-57};
+			pieces = new int[9,2];
+			for (int i=0;i<9;i++)
+			{
+				pieces[i,0] = ScreenWidth/2+dx[i];
+				pieces[i,1] = ScreenHeight/2+dy[i];
+			}
+
+			// Setup page: a row for each player, the sound button, Play and Cancel.
+			box_ball1 = new Rectangle(fieldleft+10, fieldtop+20, 44, 44);
+			box_cpu1 = new Rectangle(fieldleft+64, fieldtop+20, 80, 20);
+			box_human1 = new Rectangle(fieldleft+150, fieldtop+20, 80, 20);
+			box_easy1 = new Rectangle(fieldleft+64, fieldtop+44, 54, 20);
+			box_medium1 = new Rectangle(fieldleft+120, fieldtop+44, 54, 20);
+			box_hard1 = new Rectangle(fieldleft+176, fieldtop+44, 54, 20);
+
+			box_ball2 = new Rectangle(fieldleft+10, fieldtop+90, 44, 44);
+			box_cpu2 = new Rectangle(fieldleft+64, fieldtop+90, 80, 20);
+			box_human2 = new Rectangle(fieldleft+150, fieldtop+90, 80, 20);
+			box_easy2 = new Rectangle(fieldleft+64, fieldtop+114, 54, 20);
+			box_medium2 = new Rectangle(fieldleft+120, fieldtop+114, 54, 20);
+			box_hard2 = new Rectangle(fieldleft+176, fieldtop+114, 54, 20);
+
+			box_sound = new Rectangle(fieldleft+10, fieldtop+170, 44, 44);
+			box_play = new Rectangle(fieldleft+88, fieldtop+180, 64, 24);
+			box_cancel = new Rectangle(fieldleft+160, fieldtop+180, 70, 24);
+		}
+
+		/// <summary>
 		/// Left empty so the background is not erased before each paint. Every page is drawn whole
 		/// from screenoff, and erasing first would flicker.
 		/// </summary>
@@ -437,7 +484,8 @@ namespace Mutorere
 		}
 
 		/// <summary>
-		/// Removes the menu and title-bar buttons and maximises, so the form covers the screen.
+		/// Removes the menu and title-bar buttons and maximises, so the form covers the screen, then
+		/// lays the pages out for the new size.
 		/// </summary>
 		private void SetFormFull()
 		{
@@ -447,6 +495,7 @@ namespace Mutorere
 			this.MinimizeBox = false;
 
 			this.WindowState = FormWindowState.Maximized;
+			resize();
 		}
 
 		protected override void OnMouseDown(MouseEventArgs mouseEvent)
