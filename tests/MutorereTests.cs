@@ -32,7 +32,6 @@ namespace Mutorere.Tests
 			{
 				Get<System.Windows.Forms.Timer>("timer").Enabled = false;
 				Wait(() => !Get<bool>("cpumoving"));
-				Pump(1000);
 				form.Dispose();
 			}
 			Directory.SetCurrentDirectory(olddir);
