@@ -641,7 +641,9 @@ namespace Mutorere
 						// centre, matching the 44 px sprites drawn at centre minus 21.
 						if (Math.Sqrt((pieces[m,0]-x)*(pieces[m,0]-x)+(pieces[m,1]-y)*(pieces[m,1]-y)) < 21)
 						{
-							if (Board[m] == Player)
+							// Only the side played by a person moves by tap; the computer's pieces
+							// are left to its search.
+							if (Board[m] == Player && ((Player == 1 && player1 == "H") || (Player == 2 && player2 == "H")))
 							{
 								int to = pmove(Board, m);
 								if (to != -1)

@@ -179,6 +179,10 @@ namespace Mutorere.Tests
 		{
 			Start("C\nH\n1\n1\nFalse\n");
 
+			// A tap on the computer's piece does not move it for the computer.
+			TapPoint(1);
+			Assert.Equal(new[] {0, 1,1,1,1,2,2,2,2}, Get<int[]>("Board"));
+
 			Call("moveit", null, EventArgs.Empty);
 			Wait(() => Get<int>("Player") == 2 && !Get<bool>("cpumoving"));
 
