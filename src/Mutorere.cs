@@ -945,8 +945,12 @@ namespace Mutorere
 			// Only reached when the side to move has no legal move at all.
 			if (play1 == -1)
 			{
-				MessageBox.Show("No moves available!");
-				this.Refresh();
+				// Shown from the form's thread, like every other message and redraw.
+				this.Invoke(new MethodInvoker(delegate
+				{
+					MessageBox.Show("No moves available!");
+					this.Refresh();
+				}));
 				cpumoving = false;
 			}
 			else
@@ -960,12 +964,16 @@ namespace Mutorere
 
 		private void cpumove(int from, int to)
 		{
+			// Called from the search thread: the move is played on the form's thread, which owns
+			// the board, the turn and the screen.
+			if (this.InvokeRequired)
+			{
+				this.Invoke(new Action<int,int>(cpumove), from, to);
+				return;
+			}
+
 			domove(from,to);
 			this.Refresh();
-
-			// Cleared before the game-over check, so the wait loops in OnMouseDown are released
-			// once the board is updated.
-			cpumoving = false;
 
 			if (!maymove())
 			{
@@ -978,6 +986,10 @@ namespace Mutorere
 				System.Threading.Thread.Sleep(800);
 				this.Refresh();
 			}
+
+			// Cleared only once the board and the status are final, which releases the wait loops
+			// in OnMouseDown.
+			cpumoving = false;
 		}
 
 		/// <summary>

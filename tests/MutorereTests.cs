@@ -24,6 +24,8 @@ namespace Mutorere.Tests
 		{
 			Directory.CreateDirectory(dir);
 			Directory.SetCurrentDirectory(dir);
+			// The computer's search thread must hand its move to the form's thread.
+			Control.CheckForIllegalCrossThreadCalls = true;
 		}
 
 		public void Dispose()
