@@ -189,6 +189,7 @@ namespace Mutorere
 			fieldleft = ScreenWidth/2-120;
 			fieldtop = ScreenHeight/2-120;
 
+			if (screenoff != null) screenoff.Dispose();
 			screenoff = new Bitmap(ScreenWidth, ScreenHeight);
 
 			// Index 0 is the centre; 1..8 go clockwise from the top, 80 px out, inside the menu
@@ -262,6 +263,7 @@ namespace Mutorere
 				Bitmap bmp = new Bitmap(Assembly.GetExecutingAssembly().GetManifestResourceStream(System.Reflection.Assembly.GetExecutingAssembly().GetName().Name + ".welcome.jpg"));
 				Rectangle r = new Rectangle((Screen.PrimaryScreen.Bounds.Width-160) / 2, (Screen.PrimaryScreen.Bounds.Height-160) / 2, 160, 160);
 				g.DrawImage(bmp,r,0,0,160,160, GraphicsUnit.Pixel, imageAttributes);
+				bmp.Dispose();
 				g.Dispose();
 
 				if (sound)
@@ -326,9 +328,11 @@ namespace Mutorere
 				// Copies a formwidth by formheight crop of bg.jpg centred on its point (160,160);
 				// for a form 240 px wide, the crop starts at x 40.
 				g.DrawImage(bmp,formleft,formtop,new Rectangle(160-formwidth/2, 160-formheight/2, formwidth, formheight), GraphicsUnit.Pixel);
+				bmp.Dispose();
 
 				bmp = new Bitmap(Assembly.GetExecutingAssembly().GetManifestResourceStream(System.Reflection.Assembly.GetExecutingAssembly().GetName().Name + ".field.jpg"));
 				g.DrawImage(bmp,fieldleft,fieldtop);
+				bmp.Dispose();
 
 				for (int i=0;i<9;i++)
 				{
@@ -339,6 +343,7 @@ namespace Mutorere
 						// (Board[i]-1)*44 selects the 44 px column in pieces.gif: value 1 the
 						// first sprite, value 2 the second.
 						g.DrawImage(bmp,r,(Board[i]-1)*44,0,44,44, GraphicsUnit.Pixel, imageAttributes);
+						bmp.Dispose();
 					}
 				}
 
@@ -355,6 +360,7 @@ namespace Mutorere
 					// Turn indicator below the field: black image for player 1, white for player
 					// 2.
 					g.DrawImage(bmp,fieldleft,fieldtop+204);
+					bmp.Dispose();
 				}
 
 				g.Dispose();
@@ -370,9 +376,11 @@ namespace Mutorere
 
 				bmp = new Bitmap(Assembly.GetExecutingAssembly().GetManifestResourceStream(System.Reflection.Assembly.GetExecutingAssembly().GetName().Name + ".bg.jpg"));
 				g.DrawImage(bmp,formleft,formtop,new Rectangle(160-formwidth/2, 160-formheight/2, formwidth, formheight), GraphicsUnit.Pixel);
+				bmp.Dispose();
 
 				bmp = new Bitmap(Assembly.GetExecutingAssembly().GetManifestResourceStream(System.Reflection.Assembly.GetExecutingAssembly().GetName().Name + ".rules.jpg"));
 				g.DrawImage(bmp,fieldleft,fieldtop);
+				bmp.Dispose();
 
 				g.Dispose();
 
@@ -387,12 +395,15 @@ namespace Mutorere
 
 				bmp = new Bitmap(Assembly.GetExecutingAssembly().GetManifestResourceStream(System.Reflection.Assembly.GetExecutingAssembly().GetName().Name + ".bg.jpg"));
 				g.DrawImage(bmp,formleft,formtop,new Rectangle(160-formwidth/2, 160-formheight/2, formwidth, formheight), GraphicsUnit.Pixel);
+				bmp.Dispose();
 
 				bmp = new Bitmap(Assembly.GetExecutingAssembly().GetManifestResourceStream(System.Reflection.Assembly.GetExecutingAssembly().GetName().Name + ".pieces.gif"));
 				g.DrawImage(bmp,box_ball1,0,0,44,44,GraphicsUnit.Pixel, imageAttributes);
+				bmp.Dispose();
 
 				bmp = new Bitmap(Assembly.GetExecutingAssembly().GetManifestResourceStream(System.Reflection.Assembly.GetExecutingAssembly().GetName().Name + ".pieces.gif"));
 				g.DrawImage(bmp,box_ball2,44,0,44,44,GraphicsUnit.Pixel, imageAttributes);
+				bmp.Dispose();
 
 				if (setup_sound == true)
 				{
@@ -525,6 +536,7 @@ namespace Mutorere
 						Graphics g = this.CreateGraphics();
 						Bitmap bmp = new Bitmap(Assembly.GetExecutingAssembly().GetManifestResourceStream(System.Reflection.Assembly.GetExecutingAssembly().GetName().Name + ".options2.gif"));
 						g.DrawImage(bmp,new Rectangle(fieldleft+4, fieldtop+10, 72, 78),0,0,72,78, GraphicsUnit.Pixel, imageAttributes);
+						bmp.Dispose();
 						// Shows the pressed image for 200 ms, then repaints that patch from the
 						// off-screen buffer.
 						System.Threading.Thread.Sleep(200);
@@ -556,6 +568,7 @@ namespace Mutorere
 						Graphics g = this.CreateGraphics();
 						Bitmap bmp = new Bitmap(Assembly.GetExecutingAssembly().GetManifestResourceStream(System.Reflection.Assembly.GetExecutingAssembly().GetName().Name + ".rules2.gif"));
 						g.DrawImage(bmp,new Rectangle(fieldleft+76, fieldtop+0, 75, 23),0,0,75,23, GraphicsUnit.Pixel, imageAttributes);
+						bmp.Dispose();
 						System.Threading.Thread.Sleep(200);
 						g.DrawImage(screenoff,fieldleft+76,fieldtop,new Rectangle(fieldleft+76, fieldtop+0, 75, 23),GraphicsUnit.Pixel);
 						g.Dispose();
@@ -577,6 +590,7 @@ namespace Mutorere
 						Graphics g = this.CreateGraphics();
 						Bitmap bmp = new Bitmap(Assembly.GetExecutingAssembly().GetManifestResourceStream(System.Reflection.Assembly.GetExecutingAssembly().GetName().Name + ".new2.gif"));
 						g.DrawImage(bmp,new Rectangle(fieldleft+152, fieldtop+6, 52, 36),0,0,52,36, GraphicsUnit.Pixel, imageAttributes);
+						bmp.Dispose();
 						System.Threading.Thread.Sleep(200);
 						g.DrawImage(screenoff,fieldleft+152,fieldtop+6,new Rectangle(fieldleft+152, fieldtop+6, 52, 36),GraphicsUnit.Pixel);
 						g.Dispose();
@@ -596,6 +610,7 @@ namespace Mutorere
 						Graphics g = this.CreateGraphics();
 						Bitmap bmp = new Bitmap(Assembly.GetExecutingAssembly().GetManifestResourceStream(System.Reflection.Assembly.GetExecutingAssembly().GetName().Name + ".exit2.gif"));
 						g.DrawImage(bmp,new Rectangle(fieldleft+197, fieldtop+35, 38, 51),0,0,38,51, GraphicsUnit.Pixel, imageAttributes);
+						bmp.Dispose();
 						System.Threading.Thread.Sleep(200);
 						g.DrawImage(screenoff,fieldleft+197,fieldtop+35,new Rectangle(fieldleft+197, fieldtop+35, 38, 51),GraphicsUnit.Pixel);
 						g.Dispose();
@@ -629,6 +644,7 @@ namespace Mutorere
 					Graphics g = this.CreateGraphics();
 					Bitmap bmp = new Bitmap(Assembly.GetExecutingAssembly().GetManifestResourceStream(System.Reflection.Assembly.GetExecutingAssembly().GetName().Name + ".over.jpg"));
 					g.DrawImage(bmp,xx,yy);
+					bmp.Dispose();
 					g.Dispose();
 					System.Threading.Thread.Sleep(800);
 					this.Refresh();
@@ -661,6 +677,7 @@ namespace Mutorere
 										Graphics g = this.CreateGraphics();
 										Bitmap bmp = new Bitmap(Assembly.GetExecutingAssembly().GetManifestResourceStream(System.Reflection.Assembly.GetExecutingAssembly().GetName().Name + ".over.jpg"));
 										g.DrawImage(bmp,ScreenWidth/2-62,ScreenHeight/2-20);
+										bmp.Dispose();
 										g.Dispose();
 										System.Threading.Thread.Sleep(800);
 									}
@@ -982,6 +999,7 @@ namespace Mutorere
 				Graphics g = this.CreateGraphics();
 				Bitmap bmp = new Bitmap(Assembly.GetExecutingAssembly().GetManifestResourceStream(System.Reflection.Assembly.GetExecutingAssembly().GetName().Name + ".over.jpg"));
 				g.DrawImage(bmp,ScreenWidth/2-62,ScreenHeight/2-20);
+				bmp.Dispose();
 				g.Dispose();
 				System.Threading.Thread.Sleep(800);
 				this.Refresh();
@@ -1011,10 +1029,12 @@ namespace Mutorere
 			bmp = new Bitmap(Assembly.GetExecutingAssembly().GetManifestResourceStream(System.Reflection.Assembly.GetExecutingAssembly().GetName().Name + ".field.jpg"));
 			r = new Rectangle(pieces[from,0]-21, pieces[from,1]-21, 44, 44);
 			g.DrawImage(bmp,r.Left,r.Top,new Rectangle(r.Left-fieldleft,r.Top-fieldtop,r.Width,r.Height),GraphicsUnit.Pixel);
+			bmp.Dispose();
 
 			bmp = new Bitmap(Assembly.GetExecutingAssembly().GetManifestResourceStream(System.Reflection.Assembly.GetExecutingAssembly().GetName().Name + ".pieces.gif"));
 			r = new Rectangle(pieces[to,0]-21, pieces[to,1]-21, 44, 44);
 			g.DrawImage(bmp,r,(Board[to]-1)*44,0,44,44, GraphicsUnit.Pixel, imageAttributes);
+			bmp.Dispose();
 
 			g.Dispose();
 
