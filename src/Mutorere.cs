@@ -120,6 +120,8 @@ namespace Mutorere
 			Stream get_sound = Assembly.GetExecutingAssembly().GetManifestResourceStream(System.Reflection.Assembly.GetExecutingAssembly().GetName().Name+".move.wav");
 			move_sound = new byte[get_sound.Length];
 			get_sound.Read(move_sound, 0, (int) get_sound.Length);
+			// Played asynchronously from memory on every move, so it is pinned for good.
+			GCHandle.Alloc(move_sound, GCHandleType.Pinned);
 
 			ReadSetup();
 
@@ -273,7 +275,9 @@ namespace Mutorere
 					get_sound.Read(sound, 0, (int) get_sound.Length);
 					
 					// Flags 5 is SND_ASYNC | SND_MEMORY from the enum above: the byte array holds
-					// the whole WAV, and playback does not block.
+					// the whole WAV, and playback does not block. The driver reads the array after
+					// the call returns, so it is pinned for good and neither moves nor is collected.
+					GCHandle.Alloc(sound, GCHandleType.Pinned);
 					WCE_PlaySoundBytes(sound, IntPtr.Zero, 5);
 				}
 				System.Threading.Thread.Sleep(1500);
