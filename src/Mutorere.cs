@@ -134,9 +134,9 @@ namespace Mutorere
 		//
 		static void Main()
 		{
-			// If a window titled "MuTorere" already exists, it is brought to the front and no new
+			// If a window titled "Mu Torere" already exists, it is brought to the front and no new
 			// instance is started.
-			IntPtr hWnd = FindWindow(null, "MuTorere");
+			IntPtr hWnd = FindWindow(null, "Mu Torere");
 			if (hWnd != IntPtr.Zero)
 			{
 				SetForegroundWindow(hWnd);
