@@ -274,11 +274,11 @@ namespace Mutorere
 					byte[] sound = new byte[get_sound.Length];
 					get_sound.Read(sound, 0, (int) get_sound.Length);
 					
-					// Flags 5 is SND_ASYNC | SND_MEMORY from the enum above: the byte array holds
-					// the whole WAV, and playback does not block. The driver reads the array after
-					// the call returns, so it is pinned for good and neither moves nor is collected.
+					// SND_MEMORY: the byte array holds the whole WAV; SND_ASYNC: playback does not
+					// block. The driver reads the array after the call returns, so it is pinned for
+					// good and neither moves nor is collected.
 					GCHandle.Alloc(sound, GCHandleType.Pinned);
-					WCE_PlaySoundBytes(sound, IntPtr.Zero, 5);
+					WCE_PlaySoundBytes(sound, IntPtr.Zero, (int) (Flags.SND_ASYNC | Flags.SND_MEMORY));
 				}
 				System.Threading.Thread.Sleep(1500);
 
@@ -1044,7 +1044,7 @@ namespace Mutorere
 
 			if (sound)
 			{
-				WCE_PlaySoundBytes(move_sound, IntPtr.Zero, 5);
+				WCE_PlaySoundBytes(move_sound, IntPtr.Zero, (int) (Flags.SND_ASYNC | Flags.SND_MEMORY));
 			}
 		}
 
