@@ -271,14 +271,14 @@ namespace Mutorere
 				if (sound)
 				{
 					Stream get_sound = Assembly.GetExecutingAssembly().GetManifestResourceStream(System.Reflection.Assembly.GetExecutingAssembly().GetName().Name + ".intro.wav");
-					byte[] sound = new byte[get_sound.Length];
-					get_sound.Read(sound, 0, (int) get_sound.Length);
+					byte[] intro_sound = new byte[get_sound.Length];
+					get_sound.Read(intro_sound, 0, (int) get_sound.Length);
 					
 					// SND_MEMORY: the byte array holds the whole WAV; SND_ASYNC: playback does not
 					// block. The driver reads the array after the call returns, so it is pinned for
 					// good and neither moves nor is collected.
-					GCHandle.Alloc(sound, GCHandleType.Pinned);
-					WCE_PlaySoundBytes(sound, IntPtr.Zero, (int) (Flags.SND_ASYNC | Flags.SND_MEMORY));
+					GCHandle.Alloc(intro_sound, GCHandleType.Pinned);
+					WCE_PlaySoundBytes(intro_sound, IntPtr.Zero, (int) (Flags.SND_ASYNC | Flags.SND_MEMORY));
 				}
 				System.Threading.Thread.Sleep(1500);
 
