@@ -831,8 +831,7 @@ namespace Mutorere
 				// The search runs on its own thread so the timer and taps keep running. cpumoving
 				// stays true until cpumove or the no-move branch clears it, which stops the next
 				// tick from starting a second search.
-				Thread moveit = new Thread(new ThreadStart(AB));
-				moveit.Start();
+				new Thread(new ThreadStart(AB)).Start();
 			}
 		}
 
