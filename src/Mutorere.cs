@@ -831,7 +831,7 @@ namespace Mutorere
 				// The search runs on its own thread so the timer and taps keep running. cpumoving
 				// stays true until cpumove or the no-move branch clears it, which stops the next
 				// tick from starting a second search.
-				new Thread(new ThreadStart(AB)).Start();
+				new Thread(new ThreadStart(cpusearch)).Start();
 			}
 		}
 
@@ -885,7 +885,7 @@ namespace Mutorere
 			return true;
 		}
 
-		private void AB()
+		private void cpusearch()
 		{
 			int d;
 
